@@ -93,9 +93,8 @@ namespace Telritor.Installer
                 return;
             }
             var commands = Environment.GetCommandLineArgs();
-            var installObj = new InstallerWindow();
-
             InstallerWindow.IsAutoImportFeatureEnabled = true;
+            var installObj = new InstallerWindow();
 
             // Arguments are "scheduler" and an optional expected package hash; the hash is read
             // only when exactly three values are present (program path included).

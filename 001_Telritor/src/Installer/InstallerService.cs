@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using Telritor.Framework;
 using Telritor.Data;
 using Telritor.Solution;
 using Telritor.Helpers;

@@ -687,8 +687,7 @@ namespace Telritor.Installer
                 {
                     if (!IsRunByScheduler)
                     {
-                        WBDialogs.Show(this, "Latest version of installer is available. Please download latest installer and then try again.",
-                                "Closing installer", WBDialogType.OK, WBDialogImageType.Information);
+                        WBDialogs.Show(this, messageText, caption, button, icon);
                     }
                     InstallerLog.WriteToLogFile("Closing application due to old installer version.", string.Empty);
                     Environment.Exit(0);

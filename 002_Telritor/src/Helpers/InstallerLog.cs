@@ -9,6 +9,12 @@ namespace Telritor.Helpers
         private static LogEncryptor encryptedLog = new LogEncryptor();
 
         /// <summary>
+        /// The log directory the installer passes to WriteToLogFile; empty keeps the default daily
+        /// log in ProgramData\Telritor.
+        /// </summary>
+        public static string LogFileName = string.Empty;
+
+        /// <summary>
         /// Returns true in every case, so the result does not show whether the line was written.
         /// </summary>
         public static bool WriteToLogFile(string logText, string logFileDirectory = "")
