@@ -1,7 +1,12 @@
 // Stand-in for Nancy.Hosting.Self (not served by NuGet here): listens with HttpListener on the
-// addresses it is given. Only the members the installer calls are here.
+// addresses it is given, finds the NancyModule classes in the loaded assemblies, as Nancy's
+// bootstrapper does, routes GET requests by path to them and writes the answer as text; any other
+// request gets 404. Only the members the installer calls are here.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
+using System.Text;
 
 namespace Nancy.Hosting.Self
 {
@@ -27,6 +32,7 @@ namespace Nancy.Hosting.Self
     public class NancyHost : IDisposable
     {
         private readonly HttpListener mListener = new HttpListener();
+        private List<Type> mModuleTypes;
 
         public NancyHost(HostConfiguration configuration, params Uri[] baseUris)
         {
@@ -42,6 +48,10 @@ namespace Nancy.Hosting.Self
         /// </summary>
         public void Start()
         {
+            mModuleTypes = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException ex) { return ex.Types.Where(type => type != null).ToArray(); } })
+                .Where(IsModule)
+                .ToList();
             mListener.Start();
             mListener.BeginGetContext(OnRequest, null);
         }
@@ -60,6 +70,19 @@ namespace Nancy.Hosting.Self
             mListener.Close();
         }
 
+        private static bool IsModule(Type type)
+        {
+            try
+            {
+                return typeof(NancyModule).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose fields need an assembly that is not there, such as WPF under Mono.
+                return false;
+            }
+        }
+
         private void OnRequest(IAsyncResult asyncResult)
         {
             HttpListenerContext context;
@@ -75,7 +98,34 @@ namespace Nancy.Hosting.Self
             }
             using (HttpListenerResponse response = context.Response)
             {
-                response.StatusCode = 404;
+                try
+                {
+                    foreach (Type moduleType in mModuleTypes)
+                    {
+                        if (context.Request.HttpMethod != "GET")
+                        {
+                            break;
+                        }
+                        NancyModule module = (NancyModule)Activator.CreateInstance(moduleType);
+                        Func<dynamic, dynamic> route = module.Get.Find(context.Request.Url.AbsolutePath);
+                        if (route != null)
+                        {
+                            module.Request = new Request(context.Request.QueryString);
+                            object answer = route(new DynamicDictionary(new System.Collections.Specialized.NameValueCollection()));
+                            byte[] body = Encoding.UTF8.GetBytes(answer == null ? string.Empty : answer.ToString());
+                            response.ContentType = "text/plain; charset=utf-8";
+                            response.ContentLength64 = body.Length;
+                            response.OutputStream.Write(body, 0, body.Length);
+                            return;
+                        }
+                    }
+                    response.StatusCode = 404;
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("NancyHost stand-in : " + ex);
+                    response.StatusCode = 500;
+                }
             }
         }
     }
