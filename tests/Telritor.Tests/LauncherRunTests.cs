@@ -1,53 +1,39 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Telritor.Helpers;
 using Xunit;
 
 namespace Telritor.Tests
 {
     public class LauncherRunTests
     {
-        /// <summary>
-        /// The launcher's encrypted log holds this line once for some second of the run; the lines
-        /// are compared encrypted, as the launcher writes them.
-        /// </summary>
-        private static bool LogHasLine(string text, DateTime from, DateTime to)
-        {
-            string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Telritor", "WBInstallerLog_" + DateTime.Now.ToString("dd_MM_yyyy") + ".txt");
-            string log = File.ReadAllText(logFile);
-            LogEncryptor encryptor = new LogEncryptor();
-            for (DateTime second = from.AddSeconds(-1); second <= to.AddSeconds(1); second = second.AddSeconds(1))
-            {
-                if (log.Contains(encryptor.Encrypt(second.ToString() + " : " + text)))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         [Fact]
-        public void SchedulerRun_UnpacksRunsAndRemovesTheInstaller()
+        public void SchedulerRun_UnpacksRunsWithTheArgumentsAndRemovesTheInstaller()
         {
             string launcherDirectory = AppDomain.CurrentDomain.BaseDirectory;
             string installerTemp = Path.Combine(launcherDirectory, "InstallerTemp");
-            DateTime start = DateTime.Now;
+            string trace = Path.Combine(Path.GetTempPath(), "TelritorLauncher" + Guid.NewGuid().ToString("N") + ".trace");
+            try
+            {
+                // strace records the programs the launcher starts, with their arguments.
+                using (Process launcher = Process.Start(new ProcessStartInfo("strace", "-f -qq -s 1024 -e trace=execve -o \"" + trace + "\" mono Telritor-Win-Installer.exe scheduler abc")
+                {
+                    WorkingDirectory = launcherDirectory,
+                    UseShellExecute = false
+                }))
+                {
+                    Assert.True(launcher.WaitForExit(120000));
+                    Assert.Equal(0, launcher.ExitCode);
+                }
 
-            using (Process launcher = Process.Start(new ProcessStartInfo("mono", "Telritor-Win-Installer.exe scheduler abc")
-            {
-                WorkingDirectory = launcherDirectory,
-                UseShellExecute = false
-            }))
-            {
-                Assert.True(launcher.WaitForExit(120000));
-                Assert.Equal(0, launcher.ExitCode);
+                Assert.Contains("\"" + Path.Combine(installerTemp, "DesktopApp-Installer.exe") + "\", \"scheduler\", \"abc\"]", File.ReadAllText(trace));
+                // InstallerTemp is removed only after the installer has exited.
+                Assert.False(Directory.Exists(installerTemp));
             }
-
-            // InstallerTemp is removed only after the installer was started and has exited.
-            Assert.False(Directory.Exists(installerTemp));
-            Assert.True(LogHasLine("Creating process for filename : " + Path.Combine(installerTemp, "DesktopApp-Installer.exe"), start, DateTime.Now));
-            Assert.True(LogHasLine("Argument to Installer App : scheduler abc", start, DateTime.Now));
+            finally
+            {
+                File.Delete(trace);
+            }
         }
     }
 }
