@@ -75,11 +75,6 @@ namespace Nancy
             mValue = value;
         }
 
-        public bool HasValue
-        {
-            get { return mValue != null; }
-        }
-
         public static implicit operator string(DynamicDictionaryValue value)
         {
             return value.mValue;

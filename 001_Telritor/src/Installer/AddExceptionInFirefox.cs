@@ -75,12 +75,13 @@ namespace Telritor.Installer
                 {
                     fingerprint = BitConverter.ToString(sha256.ComputeHash(certificate.RawData)).Replace("-", ":");
                 }
+                string databaseKey = GetDatabaseKey(certificate);
 
                 foreach (string port in InstallerConstants.NANCYPORTS_FOR_WIN_INSTALLER)
                 {
                     string host = "localhost:" + port;
                     lines.RemoveAll(line => line.StartsWith(host + "\t"));
-                    lines.Add(host + "\t" + mFingerprintAlgorithmOid + "\t" + fingerprint + "\tU\t" + GetDatabaseKey(certificate));
+                    lines.Add(host + "\t" + mFingerprintAlgorithmOid + "\t" + fingerprint + "\tU\t" + databaseKey);
                 }
                 File.WriteAllLines(overrideFile, lines);
                 InstallerLog.WriteToLogFile("AddExceptionInProfile : " + overrideFile, InstallerLog.LogFileName);

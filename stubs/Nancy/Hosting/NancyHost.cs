@@ -100,23 +100,22 @@ namespace Nancy.Hosting.Self
             {
                 try
                 {
-                    foreach (Type moduleType in mModuleTypes)
+                    if (context.Request.HttpMethod == "GET")
                     {
-                        if (context.Request.HttpMethod != "GET")
+                        foreach (Type moduleType in mModuleTypes)
                         {
-                            break;
-                        }
-                        NancyModule module = (NancyModule)Activator.CreateInstance(moduleType);
-                        Func<dynamic, dynamic> route = module.Get.Find(context.Request.Url.AbsolutePath);
-                        if (route != null)
-                        {
-                            module.Request = new Request(context.Request.QueryString);
-                            object answer = route(new DynamicDictionary(new System.Collections.Specialized.NameValueCollection()));
-                            byte[] body = Encoding.UTF8.GetBytes(answer == null ? string.Empty : answer.ToString());
-                            response.ContentType = "text/plain; charset=utf-8";
-                            response.ContentLength64 = body.Length;
-                            response.OutputStream.Write(body, 0, body.Length);
-                            return;
+                            NancyModule module = (NancyModule)Activator.CreateInstance(moduleType);
+                            Func<dynamic, dynamic> route = module.Get.Find(context.Request.Url.AbsolutePath);
+                            if (route != null)
+                            {
+                                module.Request = new Request(context.Request.QueryString);
+                                object answer = route(new DynamicDictionary(new System.Collections.Specialized.NameValueCollection()));
+                                byte[] body = Encoding.UTF8.GetBytes(answer == null ? string.Empty : answer.ToString());
+                                response.ContentType = "text/plain; charset=utf-8";
+                                response.ContentLength64 = body.Length;
+                                response.OutputStream.Write(body, 0, body.Length);
+                                return;
+                            }
                         }
                     }
                     response.StatusCode = 404;
