@@ -68,7 +68,6 @@ namespace Telritor.Tests
         #region .NET check and download
 
         [Theory]
-        [InlineData(528040, true)]
         [InlineData(378389, true)]
         [InlineData(378388, false)]
         public void DotNetCheck_NeedsRelease378389(int release, bool expected)

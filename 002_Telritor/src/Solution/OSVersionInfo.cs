@@ -24,26 +24,7 @@ namespace Telritor.Solution
         /// </summary>
         public static string Name
         {
-            get
-            {
-                Version version = GetWindowsVersion();
-                if (version == null)
-                {
-                    return "Unknown";
-                }
-                switch (version.Major * 10 + version.Minor)
-                {
-                    case 50: return "Windows 2000";
-                    case 51: return "Windows XP";
-                    case 52: return "Windows XP 64-Bit";
-                    case 60: return "Windows Vista";
-                    case 61: return "Windows 7";
-                    case 62: return "Windows 8";
-                    case 63: return "Windows 8.1";
-                    case 100: return "Windows 10";
-                    default: return "Windows " + version;
-                }
-            }
+            get { return GetName(GetWindowsVersion()); }
         }
 
         public static bool Is64BitOperatingSystem()
@@ -56,7 +37,8 @@ namespace Telritor.Solution
         /// </summary>
         public static string SystemInformation()
         {
-            return "OS : " + Name + " (" + GetWindowsVersion() + ") " + (Is64BitOperatingSystem() ? "64 Bit" : "32 Bit") + ", CLR : " + Environment.Version;
+            Version version = GetWindowsVersion();
+            return "OS : " + GetName(version) + " (" + version + ") " + (Is64BitOperatingSystem() ? "64 Bit" : "32 Bit") + ", CLR : " + Environment.Version;
         }
 
         /// <summary>
@@ -74,8 +56,28 @@ namespace Telritor.Solution
             }
 
             bool isSupported = version >= MinimumSupportedVersion;
-            message = "Operating system : " + Name + " (" + version + ") " + (isSupported ? "is supported." : "is not supported.");
+            message = "Operating system : " + GetName(version) + " (" + version + ") " + (isSupported ? "is supported." : "is not supported.");
             return isSupported;
+        }
+
+        private static string GetName(Version version)
+        {
+            if (version == null)
+            {
+                return "Unknown";
+            }
+            switch (version.Major * 10 + version.Minor)
+            {
+                case 50: return "Windows 2000";
+                case 51: return "Windows XP";
+                case 52: return "Windows XP 64-Bit";
+                case 60: return "Windows Vista";
+                case 61: return "Windows 7";
+                case 62: return "Windows 8";
+                case 63: return "Windows 8.1";
+                case 100: return "Windows 10";
+                default: return "Windows " + version;
+            }
         }
 
         /// <summary>
