@@ -205,6 +205,8 @@ namespace Telritor.Installer
             regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Clients\StartMenuInternet");
             if (regKey == null)
                 regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
+            if (regKey == null)
+                return false;
 
             string[] strBrowsers = regKey.GetSubKeyNames();
 
@@ -213,15 +215,18 @@ namespace Telritor.Installer
                 string strObj = string.Empty;
                 RegistryKey browserKey = regKey.OpenSubKey(strBrowsers[i]);
                 strObj = (string)browserKey.GetValue(null);
+                browserKey.Close();
 
                 // Substring match on the default value, ignoring case. For example, "Mozilla
                 // Firefox" matches "firefox".
                 if (strObj.ToLower().Contains(requestedBrowserName.ToLower()))
                 {
+                    regKey.Close();
                     return true;
                 }
             }
 
+            regKey.Close();
             return false;
         }
 
@@ -1535,8 +1540,9 @@ tray icon. User must have to restart application. Provide reboot message here to
                     if (File.Exists(wbfileLocation))
                     {
                         InstallerLog.WriteToLogFile("App may be running at : " + userDir, InstallerLog.LogFileName);
-                        // Collects the full path of currentuser.da, not the folder.
-                        getRunningAppUserPathList.Add(wbfileLocation);
+                        // Collects the user's Roaming folder, which GetTargetDirectoryAndNancyPort
+                        // takes to find Telritor\currentuser.da.
+                        getRunningAppUserPathList.Add(Path.GetDirectoryName(userDir));
                     }
                 }
             }
@@ -1908,9 +1914,7 @@ tray icon. User must have to restart application. Provide reboot message here to
                 }
                 catch (Exception)
                 {
-                    // Any exception ends the search with false at once, without trying the
-                    // remaining ports.
-                    return false;
+                    // A port that refuses or fails moves the search on to the next port.
                 }
                 nancyPortTryingCount++;
             }

@@ -365,9 +365,8 @@ namespace Telritor.Installer
                 {
                     if (strUrl.StartsWith("http"))
                     {
-                        // Replace acts on every "http" in the string, not only the scheme, so a
-                        // path containing "http" is altered too.
-                        strAPP = strUrl.Replace("http", "https");
+                        // Only the scheme changes; "http" elsewhere in the URL stays.
+                        strAPP = "https" + strUrl.Substring("http".Length);
                     }
                     else
                     {
@@ -381,7 +380,7 @@ namespace Telritor.Installer
                 {
                     if (strUrl.StartsWith("https:"))
                     {
-                        strAPP = strUrl.Replace("https", "http");
+                        strAPP = "http" + strUrl.Substring("https".Length);
                     }
                     else
                     {

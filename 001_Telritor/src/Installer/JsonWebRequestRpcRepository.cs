@@ -85,10 +85,11 @@ namespace Telritor.Installer
                 request.ServicePoint.ConnectionLeaseTimeout = 0;
 
                 //write the request body to the request stream and then close the stream
-                var postStream = request.GetRequestStream();
-                var postBytes = Encoding.UTF8.GetBytes(jsonBody);
-                postStream.Write(postBytes, 0, postBytes.Length);
-                postStream.Close();
+                using (var postStream = request.GetRequestStream())
+                {
+                    var postBytes = Encoding.UTF8.GetBytes(jsonBody);
+                    postStream.Write(postBytes, 0, postBytes.Length);
+                }
 
                 //get data from the response object
                 response = request.GetResponse();

@@ -53,6 +53,8 @@ namespace Telritor.Installer
 
                     mNancyHost.Dispose();
                     InstallerLog.WriteToLogFile("Disposing Nancy server", "");
+                    mNancyHost = null;
+                    mIsNancyStarted = false;
                 }
             }
             catch (Exception ex)

@@ -946,6 +946,7 @@ namespace Telritor.Installer
                 {
                     InstallerLog.WriteToLogFile("MSI url is null or empty", string.Empty);
                     ShowDownloadError();
+                    isProceedFurther = false;
                     return;
                 }
 
@@ -1079,7 +1080,7 @@ namespace Telritor.Installer
                 string msiFilePathInTempFolder = Path.Combine(dir, "temp", "wbsetup.msi");
                 if (InstallerHelper.ValidateHashOfFile(msiFilePathInTempFolder, mLatestMsiInfo.Hash))
                 {
-                    string strTargetFile = string.Empty;
+                    string strTargetFile = mMsiFileFinal;
                     if (File.Exists(mMsiFileFinal))
                     {
                         strTargetFile = InstallerHelper.GetDestinationFileFolderName(mMsiFileFinal, false);
@@ -1457,6 +1458,8 @@ namespace Telritor.Installer
                 }
                 else if (installResult == 1638)
                 {
+                    // Waits here: on the UI thread the wait would block the slide show that ends it.
+                    WaitForSlideShowCompletion();
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                        new Action(() =>
                        {
@@ -1481,6 +1484,7 @@ namespace Telritor.Installer
                 else if (installResult == 3010 || mIsRebootRequired)
                 {
                     mIsRebootRequired = true;
+                    WaitForSlideShowCompletion();
                     Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(() =>
                         {
@@ -1511,6 +1515,7 @@ namespace Telritor.Installer
             catch (Exception ex)
             {
                 InstallerLog.WriteToLogFile("InstallMsiTask() Failed. " + ex, string.Empty);
+                StopMsiInstallProgressTimer();
                 InstallerHelper.DeleteFile(mInstallerProgressFilePath);
                 mIsRebootRequired = InstallerHelper.KillExplorer();
                 ShowInstallError("");
