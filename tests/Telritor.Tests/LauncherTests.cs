@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Telritor.Helpers;
 using Telritor.InstallerWrapper;
 using Telritor.Solution;
@@ -105,6 +108,52 @@ namespace Telritor.Tests
                 }
                 Assert.Equal(expectedUrl, InstallerWrapperHelper.GetDotNetUrl());
             }
+        }
+
+        [Fact]
+        public void DotNetDownload_FailureOffersRetryEvenWhenItEndsBeforeTheWindowIsShown()
+        {
+            bool isRetryShown = false;
+            Thread screen = new Thread(() =>
+            {
+                frmError form = new frmError(true);
+                // There is no network here, so the download fails at once, before ShowDialog.
+                Thread.Sleep(1000);
+                form.Shown += (sender, e) => Task.Run(() =>
+                {
+                    for (int i = 0; i < 300 && !isRetryShown; i++)
+                    {
+                        Thread.Sleep(100);
+                        isRetryShown = (bool)form.Invoke((Func<bool>)(() => form.btnRetry.Visible));
+                    }
+                    if (isRetryShown)
+                    {
+                        // Retry closes the screen without ending the process.
+                        form.Invoke((Action)form.btnRetry.PerformClick);
+                    }
+                });
+                form.ShowDialog();
+            });
+            screen.SetApartmentState(ApartmentState.STA);
+            screen.IsBackground = true;
+            screen.Start();
+
+            Assert.True(screen.Join(40000));
+            Assert.True(isRetryShown);
+        }
+
+        [Fact]
+        public void DotNetInstall_AFailingExitCodeIsAFailureAndNotARestart()
+        {
+            MethodInfo processRunner = typeof(InstallerWrapperHelper).GetMethod("ProcessRunner2", BindingFlags.NonPublic | BindingFlags.Static);
+            // Exit codes here stop at 255, so 1 stands for a failing installer such as 1603.
+            object[] failed = { "/bin/sh", "-c \"exit 1\"", true, true };
+            object[] succeeded = { "/bin/sh", "-c \"exit 0\"", true, true };
+
+            Assert.False((bool)processRunner.Invoke(null, failed));
+            Assert.False((bool)failed[2]);
+            Assert.True((bool)processRunner.Invoke(null, succeeded));
+            Assert.False((bool)succeeded[2]);
         }
 
         #endregion

@@ -99,17 +99,22 @@ namespace Telritor.InstallerWrapper
 
             if (browserKeys == null)
                 browserKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
+            if (browserKeys == null)
+                return false;
 
             var browserNames = browserKeys.GetSubKeyNames();
             for (int i = 0; i < browserNames.Length; i++)
             {
                 RegistryKey browserKey = browserKeys.OpenSubKey(browserNames[i]);
                 string browserName = (string)browserKey.GetValue(null);
+                browserKey.Close();
                 if (browserName != null && browserName.ToLower().Contains(requestedBrowserName.ToLower()))
                 {
+                    browserKeys.Close();
                     return true;
                 }
             }
+            browserKeys.Close();
             return false;
         }
 
@@ -211,8 +216,10 @@ namespace Telritor.InstallerWrapper
                     startInfo.FileName = fileName;
                     startInfo.Verb = "runas";
                     startInfo.Arguments = argument;
-                    Process process = Process.Start(startInfo);
-                    process.WaitForExit();
+                    using (Process process = Process.Start(startInfo))
+                    {
+                        process.WaitForExit();
+                    }
                 }
             }
             catch (Exception ex)
@@ -321,9 +328,14 @@ namespace Telritor.InstallerWrapper
                 {
                     isSuccessButRestartRequired = false;
                 }
-                else // restart required scenario
+                else if (process.ExitCode == 3010 || process.ExitCode == 1641) // restart required scenario
                 {
                     isSuccessButRestartRequired = true;
+                }
+                else // the install failed
+                {
+                    isSuccessButRestartRequired = false;
+                    return false;
                 }
 
             }

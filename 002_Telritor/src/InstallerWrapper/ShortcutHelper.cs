@@ -16,7 +16,7 @@ namespace Telritor.InstallerWrapper
     public static class ShortcutHelper
     {
         /// <summary>
-        /// Always saves as "Telritor Installer" in targetFolder. The "Minimized" argument is added
+        /// Always saves as "Telritor Installer.lnk" in targetFolder. The "Minimized" argument is added
         /// only when requested. Failures are logged and return false.
         /// </summary>
         static public bool CreateShortCut(string description, string appPath, string targetFolder, bool IsShowMinimized = false)
@@ -32,7 +32,7 @@ namespace Telritor.InstallerWrapper
                 }
                 link.SetIconLocation(appPath, 0);
                 var file = (System.Runtime.InteropServices.ComTypes.IPersistFile)link;
-                file.Save(Path.Combine(targetFolder, "Telritor Installer"), false);
+                file.Save(Path.Combine(targetFolder, "Telritor Installer.lnk"), false);
                 return true;
             }
             catch (Exception ex)
@@ -70,9 +70,9 @@ namespace Telritor.InstallerWrapper
         {
             try
             {
-                // An empty name falls back to "Telritor Installer", the name used by the first
+                // An empty name falls back to "Telritor Installer.lnk", the name used by the first
                 // CreateShortCut.
-                string path = Path.Combine(targetFolder, string.IsNullOrEmpty(targetName) ? "Telritor Installer" : targetName);
+                string path = Path.Combine(targetFolder, string.IsNullOrEmpty(targetName) ? "Telritor Installer.lnk" : targetName);
                 if (File.Exists(path))
                 {
                     File.Delete(path);

@@ -27,7 +27,9 @@ namespace Telritor.InstallerWrapper
             this.Load += new EventHandler(frmError_Load);
             if (isSupportedOperatingSystem)
             {
-                StartBackgroundWorkerJob();
+                // Started once the window exists, so the worker's Invoke calls have a handle to
+                // reach the form through.
+                this.Load += (sender, e) => StartBackgroundWorkerJob();
             }
 
             if (!isSupportedOperatingSystem)
@@ -67,6 +69,7 @@ namespace Telritor.InstallerWrapper
         /// <param name="e">The <see cref="System.Windows.Forms.FormClosedEventArgs"/> instance containing the event data.</param>
         private void frmError_FormClosed(object sender, FormClosedEventArgs e)
         {
+            InstallerWrapperHelper.DownloadingCompleted -= DownloadingCompletedAction;
             // Only closes not flagged by the application end the process, so the title-bar close
             // button and Alt+F4 also quit.
             if (!mIsClosedByApplication)
