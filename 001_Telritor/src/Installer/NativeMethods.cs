@@ -6,8 +6,9 @@ namespace Telritor.Installer
 
     /// <summary>
     /// Thin P/Invoke declarations for kernel32 and user32. DllImport binds by exported function
-    /// name, so names and parameter types must match the Windows functions exactly. Only
-    /// GetLastError sets SetLastError. The user32 imports return no error details, so a false from
+    /// name, so names and parameter types must match the Windows functions exactly. GetLastError
+    /// reads the code the runtime saved after the last import declared with SetLastError. The
+    /// user32 imports here are not, and return no error details, so a false from
     /// SetForegroundWindow or ShowWindow gives no reason. Windows may refuse a foreground change,
     /// so SetForegroundWindow can fail without any exception. The nCmdShow argument of ShowWindow
     /// takes the Windows SW_* show constants. IsIconic can be checked first, so a minimized window
@@ -20,8 +21,12 @@ namespace Telritor.Installer
         /// http://msdn.microsoft.com/en-us/library/windows/desktop/ms679360%28v=vs.85%29.aspx
         /// </summary>
         /// <returns>Returns last error code.</returns>
-        [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        internal static extern int GetLastError();
+        internal static int GetLastError()
+        {
+            // The runtime keeps the code of the last import declared with SetLastError; a direct
+            // import of GetLastError could read a value the runtime has overwritten since.
+            return Marshal.GetLastWin32Error();
+        }
 
         /// <summary>
         /// Returns handle of Foreground window of current window.

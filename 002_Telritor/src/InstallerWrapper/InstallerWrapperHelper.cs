@@ -562,7 +562,8 @@ namespace Telritor.InstallerWrapper
 
                     // Create a trigger that fires at system boot
                     Trigger trigger = new BootTrigger();
-                    trigger.StartBoundary.AddMinutes(2);
+                    // Starts two minutes after boot.
+                    ((BootTrigger)trigger).Delay = TimeSpan.FromMinutes(2);
                     trigger.Repetition.Interval = TimeSpan.FromMinutes(2); // Retry every 2 minutes.
                     td.Triggers.Add(trigger);
 
