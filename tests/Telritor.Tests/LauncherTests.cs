@@ -114,10 +114,13 @@ namespace Telritor.Tests
         public void DotNetDownload_FailureOffersRetryEvenWhenItEndsBeforeTheWindowIsShown()
         {
             bool isRetryShown = false;
+            Exception screenError = null;
             Thread screen = new Thread(() =>
             {
                 frmError form = new frmError(true);
-                // There is no network here, so the download fails at once, before ShowDialog.
+                // Program.ShowDotNetInstallingScreenThread hides the link until the error view.
+                form.lnkDownload.Visible = false;
+                // There is no network here, so a download started with the form fails before ShowDialog.
                 Thread.Sleep(1000);
                 form.Shown += (sender, e) => Task.Run(() =>
                 {
@@ -132,13 +135,21 @@ namespace Telritor.Tests
                         form.Invoke((Action)form.btnRetry.PerformClick);
                     }
                 });
-                form.ShowDialog();
+                try
+                {
+                    form.ShowDialog();
+                }
+                catch (Exception ex)
+                {
+                    screenError = ex;
+                }
             });
             screen.SetApartmentState(ApartmentState.STA);
             screen.IsBackground = true;
             screen.Start();
 
             Assert.True(screen.Join(40000));
+            Assert.Null(screenError);
             Assert.True(isRetryShown);
         }
 
