@@ -107,8 +107,8 @@ namespace Telritor.Installer
         /// </summary>
         public static void RegisterCertExceptionInFirefoxTask()
         {
-            Task task1 = new Task(RegisterCertExceptionInFirefox);
-            task1.Start();
+            Task task = new Task(RegisterCertExceptionInFirefox);
+            task.Start();
         }
 
         /// <summary>
@@ -208,18 +208,18 @@ namespace Telritor.Installer
             if (regKey == null)
                 return false;
 
-            string[] strBrowsers = regKey.GetSubKeyNames();
+            string[] browserNames = regKey.GetSubKeyNames();
 
-            for (int i = 0; i < strBrowsers.Length; i++)
+            for (int i = 0; i < browserNames.Length; i++)
             {
-                string strObj = string.Empty;
-                RegistryKey browserKey = regKey.OpenSubKey(strBrowsers[i]);
-                strObj = (string)browserKey.GetValue(null);
+                string browserName = string.Empty;
+                RegistryKey browserKey = regKey.OpenSubKey(browserNames[i]);
+                browserName = (string)browserKey.GetValue(null);
                 browserKey.Close();
 
                 // Substring match on the default value, ignoring case. For example, "Mozilla
                 // Firefox" matches "firefox".
-                if (strObj.ToLower().Contains(requestedBrowserName.ToLower()))
+                if (browserName.ToLower().Contains(requestedBrowserName.ToLower()))
                 {
                     regKey.Close();
                     return true;
@@ -2069,8 +2069,8 @@ tray icon. User must have to restart application. Provide reboot message here to
 
         public static void InstallSslTask()
         {
-            Task task1 = new Task(InstallSSL);
-            task1.Start();
+            Task task = new Task(InstallSSL);
+            task.Start();
         }
 
         public static void InstallSSL()
@@ -2465,16 +2465,16 @@ tray icon. User must have to restart application. Provide reboot message here to
                     ProcessRunner(@"/C netsh http add urlacl url=" + url + " user=Everyone", true);
                     // Binds the stored certificate on all addresses for this port.
                     // certstorename=Root matches the store the certificate was added to.
-                    var executeMsiResult = ProcessRunner2(@"/C netsh http add sslcert ipport=" + ipPort + " certhash=" + thumbPrint + " appid=" + CA_APPID + " certstorename=Root", ref isProcessExecuted);
+                    var addSslCertResult = ProcessRunner2(@"/C netsh http add sslcert ipport=" + ipPort + " certhash=" + thumbPrint + " appid=" + CA_APPID + " certstorename=Root", ref isProcessExecuted);
                     if (!isProcessExecuted)
                     {
                         InstallerLog.WriteToLogFile("Could not execute the ProcessRunner2", InstallerLog.LogFileName);
                         isSuccess = false;
                         break;
                     }
-                    else if (executeMsiResult.IsSuccess && !string.IsNullOrEmpty(executeMsiResult.StandardOutput) && executeMsiResult.StandardOutput.Contains("SSL Certificate add failed, Error:"))
+                    else if (addSslCertResult.IsSuccess && !string.IsNullOrEmpty(addSslCertResult.StandardOutput) && addSslCertResult.StandardOutput.Contains("SSL Certificate add failed, Error:"))
                     {
-                        InstallerLog.WriteToLogFile("AddSslcertUrlaclBinding()\n Fail to bind app with certificate = " + executeMsiResult.StandardOutput, InstallerLog.LogFileName);
+                        InstallerLog.WriteToLogFile("AddSslcertUrlaclBinding()\n Fail to bind app with certificate = " + addSslCertResult.StandardOutput, InstallerLog.LogFileName);
                         isSuccess = false;
                         break;
                     }

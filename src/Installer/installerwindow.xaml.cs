@@ -1280,8 +1280,8 @@ namespace Telritor.Installer
             }
             catch { }
             ShowPanelInvoke(InstallationStatus.INSTALLATION_INPROGRESS);
-            string accessTokenForKillApp = string.Empty;
-            string result = InstallerHelper.SendCloseApplicationCommandToNancy(ref accessTokenForKillApp);
+            string nancyPort = string.Empty;
+            string result = InstallerHelper.SendCloseApplicationCommandToNancy(ref nancyPort);
             if (result == "Failed")
             {
                 bool isKillCompleted = InstallerHelper.KillApp();
@@ -1295,7 +1295,7 @@ namespace Telritor.Installer
             bool isTelritorClosed = false;
             for (int current = 0; current < mMaxWaitTimeForExitingTelritorInSeconds; current++)
             {
-                bool status = InstallerHelper.IsTelritorAppRunning(accessTokenForKillApp);
+                bool status = InstallerHelper.IsTelritorAppRunning(nancyPort);
                 if (!status)
                 {
                     isTelritorClosed = true;
@@ -1887,7 +1887,7 @@ namespace Telritor.Installer
             {
                 mSkipTimer = new System.Timers.Timer();
                 mSkipTimer.Interval = 1000;
-                mSkipTimer.Elapsed += new System.Timers.ElapsedEventHandler(mInstallerSkipTimer_Elapsed);
+                mSkipTimer.Elapsed += new System.Timers.ElapsedEventHandler(SkipTimer_Elapsed);
                 mSkipTimer.Start();
             }
             else
@@ -1896,7 +1896,7 @@ namespace Telritor.Installer
             }
         }
 
-        void mInstallerSkipTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        void SkipTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (mIsStopSkipCounter)
             {

@@ -25,7 +25,7 @@ namespace Telritor.InstallerWrapper
             InstallerWrapperCompressedZip,            
         };
 
-        static List<string> mDllPathExtractList1 = new List<string>()
+        static List<string> mDllFileNameExtractList = new List<string>()
         {
             "InstallerCompressed.zip",
         };
@@ -46,15 +46,15 @@ namespace Telritor.InstallerWrapper
             RegistryKey registryKey = null;
             try
             {
-                int firstmaxversioninstaller = 378389;
+                int desiredFrameworkValue = 378389;
                 string subkey = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full";
                 registryKey = Registry.LocalMachine.OpenSubKey(subkey);
 
-                object FramworkVersion = registryKey.GetValue("Release");
+                object currentFrameworkValue = registryKey.GetValue("Release");
 
-                InstallerLog.WriteToLogFile("Local Framework : " + FramworkVersion, "");
-                InstallerLog.WriteToLogFile("Server Framework : " + firstmaxversioninstaller, "");
-                if ((int)FramworkVersion >= firstmaxversioninstaller)
+                InstallerLog.WriteToLogFile("Local Framework : " + currentFrameworkValue, "");
+                InstallerLog.WriteToLogFile("Server Framework : " + desiredFrameworkValue, "");
+                if ((int)currentFrameworkValue >= desiredFrameworkValue)
                 {
                     InstallerLog.WriteToLogFile("GetFrameworkValue - required framework is available", "");
                     return true;
@@ -149,13 +149,13 @@ namespace Telritor.InstallerWrapper
                         {
                             InstallerLog.WriteToLogFile("Assembly : " + thisExe.FullName + " resFilestream Length : " + resFilestream.Length, "");
 
-                            if (mDllPathExtractList1[i] == InstallerExecutableFileName)
+                            if (mDllFileNameExtractList[i] == InstallerExecutableFileName)
                             {
                                 filepath = fileName = directory + "WB" + Guid.NewGuid().ToString() + ".exe";
                             }
                             else
                             {
-                                filepath = Path.Combine(directory, mDllPathExtractList1[i]);
+                                filepath = Path.Combine(directory, mDllFileNameExtractList[i]);
                             }
 
                             reader = new BinaryReader(resFilestream);

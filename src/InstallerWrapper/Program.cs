@@ -85,9 +85,9 @@ namespace Telritor.InstallerWrapper
                 }
                 else
                 {
-                    bool result2 = false;
+                    bool isVersionFound = false;
                     string message = string.Empty;
-                    bool supported = OSVersionInfo.IsTelritorSupportedOperatingSystem(ref result2, ref message);
+                    bool supported = OSVersionInfo.IsTelritorSupportedOperatingSystem(ref isVersionFound, ref message);
                     InstallerLog.WriteToLogFile(message, "");
                     if (supported == true)
                     {
