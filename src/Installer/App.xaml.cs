@@ -98,14 +98,14 @@ namespace Telritor.Installer
 
             // Arguments are "scheduler" and an optional expected package hash; the hash is read
             // only when exactly three values are present (program path included).
-            if(commands.Length >= 2 && commands[1].ToString() == "scheduler")
+            if(commands.Length >= 2 && commands[1] == "scheduler")
             {
                 InstallerLog.WriteToLogFile("Scheduler run task", "");
                 installObj.WindowState = WindowState.Minimized;
                 InstallerWindow.IsRunByScheduler = true;
                 if (commands.Length == 3)
                 {
-                    InstallerWindow.MsiFileHashFromArgs = commands[2].ToString();
+                    InstallerWindow.MsiFileHashFromArgs = commands[2];
                     InstallerLog.WriteToLogFile("Received Hash from arguments : " + InstallerWindow.MsiFileHashFromArgs, "");
                 }
             }
@@ -132,11 +132,8 @@ namespace Telritor.Installer
             //This handler is called only when the common language runtime tries to bind to the assembly and fails.
             try
             {
-                Assembly MyAssembly;
-
-                MyAssembly = EmbeddedAssembly.Get(args.Name);
                 //Return the loaded assembly.
-                return MyAssembly;
+                return EmbeddedAssembly.Get(args.Name);
             }
             catch (Exception ex)
             {

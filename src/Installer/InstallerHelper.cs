@@ -296,7 +296,7 @@ namespace Telritor.Installer
 
                 // Only a value that parses to 0 disables the check. A missing key or value, or a
                 // non-numeric value, leaves the default of 1.
-                if (value != null && Convert.ToInt32(value.ToString()) == (int)0)
+                if (value != null && Convert.ToInt32(value.ToString()) == 0)
                 {
                     return 0;
                 }
@@ -744,9 +744,8 @@ tray icon. User must have to restart application. Provide reboot message here to
                     return true;
                 }
 
-                FileAttributes X = File.GetAttributes(path);
-                FileAttributes test = File.GetAttributes(path);
-                return (X & FileAttributes.Archive) == FileAttributes.Archive;
+                FileAttributes attributes = File.GetAttributes(path);
+                return (attributes & FileAttributes.Archive) == FileAttributes.Archive;
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -978,9 +977,7 @@ tray icon. User must have to restart application. Provide reboot message here to
         {
             string downloadedFileHash = string.Empty;
 
-            HashType GeneratedHashType = hashType;
-
-            switch (GeneratedHashType)
+            switch (hashType)
             {
                 case HashType.SHA1_HASH:
 
@@ -2394,7 +2391,6 @@ tray icon. User must have to restart application. Provide reboot message here to
             // Create private key information
 
             Org.BouncyCastle.Asn1.Asn1Sequence seq = (Org.BouncyCastle.Asn1.Asn1Sequence)Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(privateKeyInfo.ParsePrivateKey().GetDerEncoded());
-            var len = seq.Count;
             var rsa = RsaPrivateKeyStructure.GetInstance(seq);
             var rsaparams = new RsaPrivateCrtKeyParameters(
                 rsa.Modulus, rsa.PublicExponent, rsa.PrivateExponent, rsa.Prime1, rsa.Prime2, rsa.Exponent1, rsa.Exponent2, rsa.Coefficient);

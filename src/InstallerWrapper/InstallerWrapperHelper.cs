@@ -561,9 +561,9 @@ namespace Telritor.InstallerWrapper
                     td.Principal.LogonType = TaskLogonType.InteractiveToken;
 
                     // Create a trigger that fires at system boot
-                    Trigger trigger = new BootTrigger();
+                    BootTrigger trigger = new BootTrigger();
                     // Starts two minutes after boot.
-                    ((BootTrigger)trigger).Delay = TimeSpan.FromMinutes(2);
+                    trigger.Delay = TimeSpan.FromMinutes(2);
                     trigger.Repetition.Interval = TimeSpan.FromMinutes(2); // Retry every 2 minutes.
                     td.Triggers.Add(trigger);
 

@@ -43,7 +43,7 @@ namespace Telritor.InstallerWrapper
                 // launch runs once and is not repeated.
                 if (args.Length == 2)
                 {
-                    if (args[1].ToString() == "OnStartup" || args[1].ToString() == InstallerWrapperHelper.startupTaskArgument)
+                    if (args[1] == "OnStartup" || args[1] == InstallerWrapperHelper.startupTaskArgument)
                     {
                         InstallerLog.WriteToLogFile("Removing startup installer task from scheduler - " + args[1], "");
                         InstallerWrapperHelper.RemoveTaskFromSchedulerForStartup();
@@ -51,12 +51,12 @@ namespace Telritor.InstallerWrapper
                 }
                 // A "scheduler" run skips the OS and runtime checks. An optional third argument is
                 // passed on to the setup.
-                if (args.Length >= 2 && args[1].ToString() == "scheduler")
+                if (args.Length >= 2 && args[1] == "scheduler")
                 {
-                    argument = args[1].ToString();
+                    argument = args[1];
                     if (args.Length == 3)
                     {
-                        opsArgument = args[2].ToString();
+                        opsArgument = args[2];
                     }
                     isRunningSchulder = true;
                 }

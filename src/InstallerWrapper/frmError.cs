@@ -217,9 +217,6 @@ namespace Telritor.InstallerWrapper
         {
             try
             {
-                System.Action updateInProgressViewOnError = null;
-                System.Action updateInProgressViewOnSuccess = null;
-
                 bool isSuccessButRestartRequired = false;
                 bool isSuccess = InstallerWrapperHelper.DownloadAndInstallFramework(ref isSuccessButRestartRequired);
                 if (!isSuccess || isSuccessButRestartRequired)
@@ -227,43 +224,40 @@ namespace Telritor.InstallerWrapper
                     // A pending restart counts as an error here too, so the caller sees the flag
                     // even though the install succeeded.
                     InstallerWrapperHelper.IsErrorInDownloadingAndInstallingDotnet = true;
-                    if (updateInProgressViewOnError == null)
+                    System.Action updateInProgressViewOnError = new System.Action(() =>
                     {
-                        updateInProgressViewOnError = new System.Action(() =>
+                        downloadPictureBox.Visible = false;
+                        // Switching to Blocks stops the marquee animation once the work has
+                        // finished.
+                        progressBar1.Style = ProgressBarStyle.Blocks;
+                        lblCurrentStatusMessage.Visible = false;
+                        if (isSuccessButRestartRequired)
                         {
-                            downloadPictureBox.Visible = false;
-                            // Switching to Blocks stops the marquee animation once the work has
-                            // finished.
-                            progressBar1.Style = ProgressBarStyle.Blocks;
-                            lblCurrentStatusMessage.Visible = false;
-                            if (isSuccessButRestartRequired)
-                            {
-                                installPictureBox.Visible = false;
-                                errorPictureBox.Visible = false;
-                                restartRequiredPictureBox.Visible = true;
-                                btnRetry.Visible = false;
-                                btnRestart.Visible = true;
-                                btnRestartLater.Visible = true;
-                            }
-                            else
-                            {
-                                btnClose.Visible = true;
-                                btnRetry.Visible = true;
-                                btnRestart.Visible = false;
-                                btnRestartLater.Visible = false;
-                                installPictureBox.Visible = false;
-                                errorPictureBox.Visible = true;
-                                restartRequiredPictureBox.Visible = false;
-                                // Reparenting onto the picture box lets the transparent background
-                                // show the error image. The link keeps its position (45, 62)
-                                // because the picture box sits at (0, 0).
-                                lnkDownload.Parent = errorPictureBox;
-                                lnkDownload.BackColor = Color.Transparent;
-                                lnkDownload.Visible = true;
-                                errorPictureBox.Select();
-                            }
-                        });
-                    }
+                            installPictureBox.Visible = false;
+                            errorPictureBox.Visible = false;
+                            restartRequiredPictureBox.Visible = true;
+                            btnRetry.Visible = false;
+                            btnRestart.Visible = true;
+                            btnRestartLater.Visible = true;
+                        }
+                        else
+                        {
+                            btnClose.Visible = true;
+                            btnRetry.Visible = true;
+                            btnRestart.Visible = false;
+                            btnRestartLater.Visible = false;
+                            installPictureBox.Visible = false;
+                            errorPictureBox.Visible = true;
+                            restartRequiredPictureBox.Visible = false;
+                            // Reparenting onto the picture box lets the transparent background
+                            // show the error image. The link keeps its position (45, 62)
+                            // because the picture box sits at (0, 0).
+                            lnkDownload.Parent = errorPictureBox;
+                            lnkDownload.BackColor = Color.Transparent;
+                            lnkDownload.Visible = true;
+                            errorPictureBox.Select();
+                        }
+                    });
                     // DoWork runs on a worker thread, so control changes must be marshalled to the
                     // UI thread.
                     this.Invoke(updateInProgressViewOnError);
@@ -274,13 +268,10 @@ namespace Telritor.InstallerWrapper
                     // install.
                     mIsClosedByApplication = true;
                     InstallerWrapperHelper.IsErrorInDownloadingAndInstallingDotnet = false;
-                    if (updateInProgressViewOnSuccess == null)
+                    System.Action updateInProgressViewOnSuccess = new System.Action(() =>
                     {
-                        updateInProgressViewOnSuccess = new System.Action(() =>
-                        {
-                            this.Close();
-                        });
-                    }
+                        this.Close();
+                    });
                     this.Invoke(updateInProgressViewOnSuccess);
                 }
             }
