@@ -322,15 +322,15 @@ namespace Telritor.Installer
                 dev = regHive.OpenSubKey(@"SOFTWARE\Telritor");
                 object objIsDev = null;
 
-                if (package_code == "111")
+                if (package_code == InstallerHelper.WB_INSTALL_CODE)
                 {
                     objIsDev = dev.GetValue("IsDeveloperInstaller");
                 }
-                else if (package_code == "222")
+                else if (package_code == InstallerHelper.WB_PACKAGE_CODE)
                 {
                     objIsDev = dev.GetValue("IsDeveloperMsi");
                 }
-                else if (package_code == "333")
+                else if (package_code == InstallerHelper.WB_SETTING_CODE)
                 {
                     objIsDev = dev.GetValue("IsDeveloperSettings");
                 }

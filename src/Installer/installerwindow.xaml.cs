@@ -941,7 +941,7 @@ namespace Telritor.Installer
         {
             if (IsDontCheckVersion == false)
             {
-                mLatestMsiInfo = installerService.DownloadAppAPICall("222");
+                mLatestMsiInfo = installerService.DownloadAppAPICall(InstallerHelper.WB_PACKAGE_CODE);
                 if (mLatestMsiInfo == null || string.IsNullOrEmpty(mLatestMsiInfo.Url))
                 {
                     InstallerLog.WriteToLogFile("MSI url is null or empty", string.Empty);
@@ -970,7 +970,7 @@ namespace Telritor.Installer
             mIsCheckInstallerVersion = InstallerHelper.IsCheckInstallerVersion();
             if (mIsCheckInstallerVersion == 1)
             {
-                mLatestInstallerInfo = installerService.DownloadAppAPICall("111");
+                mLatestInstallerInfo = installerService.DownloadAppAPICall(InstallerHelper.WB_INSTALL_CODE);
                 if (mLatestInstallerInfo == null || string.IsNullOrEmpty(mLatestInstallerInfo.Url))
                 {
                     if (IsRunByScheduler)
